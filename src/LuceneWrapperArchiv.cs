@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
-using com.tordetor.alvedor.lucene.index.core;
+using com.shi.alvedor.lucene.index.core;
 
 namespace ALVEDOR.Common.bnNETLucene.Service
 {
