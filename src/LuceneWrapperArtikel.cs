@@ -321,10 +321,9 @@ namespace ALVEDOR.Common.bnNETLucene.Service
             {
                 try
                 {
-                    // Update writes the document under the key and then indexes the same values
-                    // again. The retry after a failure repeats only the update step.
+                    // Update writes the document once, under the key. The retry after a failure
+                    // repeats the same step.
                     IndexImpl.update(_allInfos, vals[i], "Key", (bereich + artikelnummer).ToLower());                    
-                    IndexImpl.index(_allInfos, vals[i]);                   
                 }
                 catch (Exception)
                 {
