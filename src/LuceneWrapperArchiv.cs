@@ -188,13 +188,13 @@ namespace ALVEDOR.Common.bnNETLucene.Service
         }
 
         /// <summary>
-        /// Replaces the document whose "archivfilerevision_id" equals the item's id. The list built
-        /// here leaves out the id field and "archivitem_alle_bezuege", which FillIndex writes, so
-        /// an updated document may no longer hold them, depending on how IndexImpl.update works.
+        /// Replaces the document whose "archivfilerevision_id" equals the item's id with the same
+        /// fields that FillIndex writes.
         /// </summary>
         public void Update(ArchivElement item)
         {
             var li = new List<IndexValue>();
+            li.Add(new IndexValue("archivfilerevision_id", item.ArchivFileRevisionId));
             if (!string.IsNullOrWhiteSpace(item.ArchivId)) li.Add(new IndexValue("archiv_id", item.ArchivId));
             if (!string.IsNullOrWhiteSpace(item.ArchivItemId)) li.Add(new IndexValue("archivitem_id", item.ArchivItemId));
             if (!string.IsNullOrWhiteSpace(item.ArchivItemBetreff)) li.Add(new IndexValue("archivitem_betreff", LuceneNormalize(item.ArchivItemBetreff)));
@@ -209,6 +209,7 @@ namespace ALVEDOR.Common.bnNETLucene.Service
             if (!string.IsNullOrWhiteSpace(item.ArchivItemKategorie)) li.Add(new IndexValue("archivitem_kategorie", LuceneNormalize(item.ArchivItemKategorie)));
             if (item.ArchivItemErstelltAm.HasValue) li.Add(new IndexValue("archivitem_erstelltam", item.ArchivItemErstelltAm.Value.ToString("dd.MM.yyyy")));
             if (item.ArchivItemGeaendertAm.HasValue) li.Add(new IndexValue("archivitem_geaendertam", item.ArchivItemGeaendertAm.Value.ToString("dd.MM.yyyy")));
+            if (!string.IsNullOrWhiteSpace(item.ArchivitemAlleBezuege)) li.Add(new IndexValue("archivitem_alle_bezuege", LuceneNormalize(item.ArchivitemAlleBezuege)));
             if (!string.IsNullOrWhiteSpace(item.ArchivFileRevisionRevision))
             {
                 li.Add(new IndexValue("archivfilerevision_revision", item.ArchivFileRevisionRevision));

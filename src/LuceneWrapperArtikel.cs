@@ -282,9 +282,11 @@ namespace ALVEDOR.Common.bnNETLucene.Service
                 return;
 
             var vals = new List<List<IndexValue>>();
-            // Unlike FillIndex, no "Key" or "Artikelnummer" value is added to the document here.
-            // The key is passed to update separately.
+            // As in FillIndex, the document holds "Key" and "Artikelnummer"; the key is also passed
+            // to update, which replaces the document stored under it.
             var vals_ = new List<IndexValue>();
+            vals_.Add(new IndexValue("Key", (bereich + artikelnummer).ToLower()));
+            vals_.Add(new IndexValue("Artikelnummer", artikelnummer.ToLower()));
             
             if (!String.IsNullOrWhiteSpace(kurztext)) vals_.Add(new IndexValue("Kurztext1", UmlautErsetzung(kurztext)));
             // Asterisks are removed here so that LöscheKomplett, which strips them the same way,

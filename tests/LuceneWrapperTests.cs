@@ -66,6 +66,7 @@ namespace ALVEDOR.Common.bnNETLucene.Service.Tests
 
             var dokument = Assert.Single(Dokumente());
             Assert.Equal("a1234", dokument.Get("Key"));
+            Assert.Equal("234", dokument.Get("Artikelnummer"));
             Assert.Equal("Schraube neu", dokument.Get("Kurztext1"));
             Assert.Equal("WG2", dokument.Get("Warengruppe"));
         }
@@ -126,11 +127,12 @@ namespace ALVEDOR.Common.bnNETLucene.Service.Tests
             var wrapper = new LuceneWrapperArchiv(_pfad);
             wrapper.FillIndex(new ArchivElement { ArchivFileRevisionId = "1", ArchivItemBetreff = "alt" });
             wrapper.CloseIndex();
-            wrapper.Update(new ArchivElement { ArchivFileRevisionId = "1", ArchivItemBetreff = "neu" });
+            wrapper.Update(new ArchivElement { ArchivFileRevisionId = "1", ArchivItemBetreff = "neu", ArchivitemAlleBezuege = "Kunde Müller" });
 
             var dokument = Assert.Single(Dokumente());
             Assert.Equal("1", dokument.Get("archivfilerevision_id"));
             Assert.Equal("neu", dokument.Get("archivitem_betreff"));
+            Assert.Equal("Kunde Mueller", dokument.Get("archivitem_alle_bezuege"));
 
             wrapper.Lösche("1");
             wrapper.CloseIndex();
