@@ -75,12 +75,7 @@ namespace com.shi.alvedor.lucene.index.core
 
         public void update(List<IndexFieldInfo> infos, List<IndexValue> values, string keyName, string keyValue)
         {
-            var dokument = Dokument(infos, values);
-            if (dokument.GetField(keyName) == null)
-            {
-                dokument.Add(Feld(infos, new IndexValue(keyName, keyValue)));
-            }
-            Schreiber().UpdateDocument(new Term(keyName, keyValue), dokument);
+            Schreiber().UpdateDocument(new Term(keyName, keyValue), Dokument(infos, values));
         }
 
         public void delete(string name, string value)
