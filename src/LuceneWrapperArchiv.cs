@@ -130,8 +130,6 @@ namespace ALVEDOR.Common.bnNETLucene.Service
             Index.LeftTrunckFieldsNames.Add("l_text_ocr_dokument");
 
             InitIndexImpl();
-            // The empty list is replaced straight away by the InitList result.
-            _allInfos = new List<IndexFieldInfo>();
             _allInfos = InitList();
         }
 

@@ -124,8 +124,6 @@ namespace ALVEDOR.Common.bnNETLucene.Service
             Index.LeftTrunckFieldsNames.Add("Text"); // Linksmaskierung im Textfeld 
 
             InitIndexImpl();
-            // The empty list assigned here is replaced at once by the result of InitList.
-            this._allInfos = new List<IndexFieldInfo>();
             this._allInfos = InitList();           
         }
 
